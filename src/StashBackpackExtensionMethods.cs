@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+
+public static class StashBackpackExtensionMethods {
+    /// <summary>
+    /// A missing key or a value that does not parse gives false.
+    /// </summary>
+    public static bool GetBool(this Dictionary<string, string> dictionary, string key) {
+        if (dictionary.ContainsKey(key)) {
+            bool x = false;
+            bool.TryParse(dictionary[key], out x);
+            return x;
+        }
+        else return false;
+    }
+
+    public static void SetBool(this Dictionary<string, string> dictionary, string key, bool value) {
+        if (!dictionary.ContainsKey(key)) dictionary.Add(key, value.ToString());
+        else dictionary[key] = value.ToString();
+    }
+}
