@@ -38,7 +38,7 @@ public class PatchXUiC_BackpackWindowBtnSort_OnPress {
                 continue;
             }
 
-            // An empty output slot marks an unlocked position to be filled after sorting.
+            // An unlocked position holds an empty stack until it is filled after sorting.
             outputItemStacks[i] = ItemStack.Empty.Clone();
             if (i == inputItems.Length - 1) break;
 
@@ -89,10 +89,10 @@ public class PatchXUiC_BackpackWindowBtnSort_OnPress {
         inputItems = StackSortUtil.SortStacks(inputItems, 0);
 
         int index = 0; // iterate through the original list, move the items to their new slot, except dump locked items
-        // Only unlocked positions are empty here, so sorted stacks fill them left to right and
-        // locked stacks stay put.
+        // Sorted stacks fill the unlocked positions left to right, and locked positions, empty or
+        // not, stay put.
         for (int i = 0; i <= outputItemStacks.Length - 1; i++) { 
-            if (outputItemStacks[i].IsEmpty()) { // check the new slot is not a dump locked item
+            if (!(itemControllers[i] as XUiC_ItemStack).CustomAttributes.GetBool("IsDumpLocked")) { // check the new slot is not a dump locked item
                 outputItemStacks[i] = inputItems[index];
                 index++;
             }

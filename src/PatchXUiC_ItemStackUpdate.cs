@@ -42,8 +42,8 @@ public class PatchXUiC_ItemStackUpdate {
 
         for (int i = 0; i < backpackItemStacks.Length; i++) {
             XUiC_ItemStack itemController = (XUiC_ItemStack)itemControllers[i];
-            // Indexes BagLockedSlots directly, so the list must already be at least as long as the
-            // backpack.
+            // The list grows with the backpack, which may have gained slots since it was sized.
+            if (i >= XUiC_ElsaTo.BagLockedSlots.Count) XUiC_ElsaTo.BagLockedSlots.Add(false);
             if (itemController != null) XUiC_ElsaTo.BagLockedSlots[i] = itemController.CustomAttributes.GetBool("IsDumpLocked");
         }
     }

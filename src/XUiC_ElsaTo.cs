@@ -65,11 +65,11 @@ public class XUiC_ElsaTo : XUiC_BackpackWindow {
 
         // A non-short-circuit OR, so both sides are always evaluated.
         if ((base.xui.playerUI.windowManager.IsWindowOpen("looting") && window != null) | isVehicle) {
-            XUiC_LootContainer lootController = ((XUiView)window).Controller.GetChildByType<XUiC_LootContainer>();
-            TileEntityLootContainer te = AccessTools.Field(typeof(XUiC_LootContainer), "localTileEntity").GetValue(lootController) as TileEntityLootContainer;
+            XUiC_LootContainer lootController = ((XUiView)window)?.Controller.GetChildByType<XUiC_LootContainer>();
             // Returns here if the loot container controller is missing; a container that is not a
             // vehicle also needs a tile entity.
             if (lootController == null) return;
+            TileEntityLootContainer te = AccessTools.Field(typeof(XUiC_LootContainer), "localTileEntity").GetValue(lootController) as TileEntityLootContainer;
 
             if (!isVehicle) {
                 if (te == null) return;

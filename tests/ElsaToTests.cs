@@ -70,12 +70,12 @@ public class ElsaToTests {
         Put(1, pickaxe, 1);
         Put(2, stone, 3);
         Put(3, wood, 8);
-        Put(5, pickaxe, 1);
         PressX(2);
-        Put(4, wood, 10);
+        PressX(4);
+        Put(5, wood, 10);
         xui.AssembleItem.CurrentItemStackController = Slot(3);
         Window.GetChildById("btnSort").Press(0);
-        Assert.Equal("wood 10, wood 10, stone 3, wood 2, pickaxe 1, pickaxe 1", Contents(xui.PlayerInventory.Backpack));
+        Assert.Equal("wood 10, wood 10, stone 3, wood 2, -, pickaxe 1", Contents(xui.PlayerInventory.Backpack));
         Assert.True(Slot(1).IsLocked);
     }
 
@@ -127,6 +127,13 @@ public class ElsaToTests {
         Assert.True(Locked(1));
         Assert.True(Locked(4));
         Assert.Equal("90,219,83,200", Slot(4).selectionBorderColor.ToString());
+
+        // Locks saved from a smaller backpack, read after the first open has sized the list.
+        File.WriteAllText(Path.Combine(modFolder, "SaveData/StashBackpack.txt"), "[false,true]");
+        new PlayerDataFile().Load(playerData);
+        Open();
+        PressX(5);
+        Assert.Equal(new[] { false, true, false, false, false, true }, BagLockedSlots);
     }
 
     [Theory]
