@@ -6,10 +6,6 @@ using UnityEngine;
 [HarmonyPatch(new[] { typeof(float) })]
 public class PatchXUiC_ItemStackUpdate {
     private static bool Prefix(XUiC_ItemStack __instance, ref float _dt, ref bool ___isDragAndDrop, ref bool ___isOver) {
-        LocalPlayerUI localPlayerUI = __instance.xui.playerUI;
-        PlayerActionsGUI gui = localPlayerUI.playerInput.GUIActions;
-        UICamera uiCamera = localPlayerUI.uiCamera;
-
         // The lock hotkey only acts on a visible, unlocked slot that is not being dragged.
         if (__instance.WindowGroup.isShowing && !__instance.IsLocked && !___isDragAndDrop) {
             if (___isOver) {                
@@ -34,8 +30,6 @@ public class PatchXUiC_ItemStackUpdate {
 
     // Copies every slot's lock flag into the static list that is saved with the player data.
     private static void UpdateBagLockedSlots(ItemStack[] backpackItemStacks, XUi _xui) {
-        EntityPlayer entityPlayer = GameManager.Instance.World.GetPrimaryPlayer();
-
         XUiC_BackpackWindow win = (XUiC_BackpackWindow)_xui.FindWindowGroupByName("backpack").GetChildById("windowBackpack");
         XUiC_ItemStackGrid itemStackGrid = win.GetChildByType<XUiC_ItemStackGrid>();
         XUiController[] itemControllers = AccessTools.Field(typeof(XUiC_ItemStackGrid), "itemControllers").GetValue(itemStackGrid) as XUiController[];

@@ -65,7 +65,7 @@ public class XUiC_ElsaTo : XUiC_BackpackWindow {
 
         // A non-short-circuit OR, so both sides are always evaluated.
         if ((base.xui.playerUI.windowManager.IsWindowOpen("looting") && window != null) | isVehicle) {
-            XUiC_LootContainer lootController = ((XUiView)window)?.Controller.GetChildByType<XUiC_LootContainer>();
+            XUiC_LootContainer lootController = window?.Controller.GetChildByType<XUiC_LootContainer>();
             // Returns here if the loot container controller is missing; a container that is not a
             // vehicle also needs a tile entity.
             if (lootController == null) return;

@@ -219,22 +219,6 @@ public class GameTimer {
     public ulong ticks;
 }
 
-public class GameManager {
-    public static GameManager Instance = new GameManager();
-    public World World = new World();
-}
-
-public class World {
-    private EntityPlayer primaryPlayer = new EntityPlayer();
-
-    public EntityPlayer GetPrimaryPlayer() {
-        return primaryPlayer;
-    }
-}
-
-public class EntityPlayer {
-}
-
 public class EntityVehicle {
     // The vehicle's storage; null when it has none.
     public Bag bag;

@@ -37,6 +37,3 @@ namespace UnityEngine {
         }
     }
 }
-
-public class UICamera {
-}

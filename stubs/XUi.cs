@@ -171,13 +171,6 @@ public static class XUiM_LootContainer {
     }
 }
 
-public class PlayerActionsGUI {
-}
-
-public class PlayerActionsLocal {
-    public PlayerActionsGUI GUIActions = new PlayerActionsGUI();
-}
-
 public class GUIWindowManager {
     private XUi xui;
 
@@ -201,8 +194,6 @@ public class GUIWindowManager {
 }
 
 public class LocalPlayerUI {
-    public PlayerActionsLocal playerInput = new PlayerActionsLocal();
-    public UICamera uiCamera = new UICamera();
     public GUIWindowManager windowManager;
 }
 
