@@ -17,8 +17,8 @@ public class PatchXUiC_BackpackWindowBtnSort_OnPress {
     }
     // Locked slots keep their stacks at the same index; all other stacks are merged, sorted and
     // packed into the remaining slots in order.
-    private static void SortStacks(XUiM_PlayerInventory __instance, XUi _xui) {
-        ItemStack[] inputItems = __instance.GetBackpackItemStacks();
+    private static void SortStacks(XUiM_PlayerInventory _playerInventory, XUi _xui) {
+        ItemStack[] inputItems = _playerInventory.GetBackpackItemStacks();
         ItemStack[] outputItemStacks = new ItemStack[inputItems.Length];
 
         XUiC_BackpackWindow win = (XUiC_BackpackWindow)_xui.FindWindowGroupByName("backpack").GetChildById("windowBackpack");
@@ -99,7 +99,7 @@ public class PatchXUiC_BackpackWindowBtnSort_OnPress {
         }
 
         // Writing through the bag replaces all backpack slots at once.
-        Bag bag = AccessTools.Field(typeof(XUiM_PlayerInventory), "backpack").GetValue(__instance) as Bag;
+        Bag bag = AccessTools.Field(typeof(XUiM_PlayerInventory), "backpack").GetValue(_playerInventory) as Bag;
         bag.SetSlots(outputItemStacks);
     }
 

@@ -6,9 +6,9 @@ public static class StashBackpackExtensionMethods {
     /// </summary>
     public static bool GetBool(this Dictionary<string, string> dictionary, string key) {
         if (dictionary.ContainsKey(key)) {
-            bool x = false;
-            bool.TryParse(dictionary[key], out x);
-            return x;
+            bool value = false;
+            bool.TryParse(dictionary[key], out value);
+            return value;
         }
         else return false;
     }
