@@ -1,4 +1,4 @@
-// The start: plays the game's part for ElsaTo. Loads the mod from its folder, builds the player's
+// Plays the game's part for ElsaTo. Loads the mod from its folder, builds the player's
 // UI, reads the saved player data if there is any, opens the backpack, then takes the player's
 // actions as typed commands, one a line.
 using System;

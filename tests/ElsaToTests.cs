@@ -1,4 +1,4 @@
-// ElsaTo's jobs through the mod as the game loads it: the stand-in's mod loader loads the built mod
+// ElsaTo's features through the mod as the game loads it: the stand-in's mod loader loads the built mod
 // folder once, and each test builds the player's UI over a backpack of six slots and opens it.
 using System;
 using System.Collections.Generic;
